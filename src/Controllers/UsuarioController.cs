@@ -116,13 +116,13 @@ namespace IntercambiaCasa.Controllers
 
                         MailMessage mail = new MailMessage();
                         SmtpClient smtp = new SmtpClient();
-                        smtp.Port = 25;
-                        smtp.Host = "smtp.gmail.com";
+                        smtp.Port = Int32.Parse(ConfigurationManager.AppSettings["PuertoCorreo"]);
+                        smtp.Host = ConfigurationManager.AppSettings["ServidorCorreo"];
                         smtp.Timeout = 10000;
                         smtp.DeliveryMethod = SmtpDeliveryMethod.Network;
                         smtp.UseDefaultCredentials = false;
                         smtp.Credentials = new NetworkCredential(ConfigurationManager.AppSettings["CorreoIntercambiaCasa"], ConfigurationManager.AppSettings["PasswordIntercambiaCasa"]);
-                        smtp.EnableSsl = true;
+                        smtp.EnableSsl = Boolean.Parse(ConfigurationManager.AppSettings["SslCorreo"]);
 
                         mail.From = new MailAddress(ConfigurationManager.AppSettings["CorreoIntercambiaCasa"], "noContestar@intercambiacasa.example");
 
@@ -131,7 +131,7 @@ namespace IntercambiaCasa.Controllers
 
                         // Leemos el fichero del HTML para que coja el estilo de HTML
 
-                        string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Replace(@"file:\", ""), @"Content\HtmlModels\MailBienvenido.html");
+                        string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Replace(@"file:\", "").Replace("file:", ""), @"Content\HtmlModels\MailBienvenido.html");
 
                         string html = System.IO.File.ReadAllText(path);
                         html = html.Replace("[nombreUsuario]", Usuario.Nombre + " " + Usuario.Apellidos).Replace("[mailUsuario]", Usuario.Email).Replace("[passwordUsuario]", Usuario.Password);
@@ -249,7 +249,7 @@ namespace IntercambiaCasa.Controllers
                 Rol rol = db.Rol.FirstOrDefault(r => r.Nombre == u.Rol.Nombre);
                 u.Rol = rol;
                 u.IdRol = rol.IdRol; 
-                db.Entry(u).State = System.Data.EntityState.Modified;
+                db.Entry(u).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
                 return RedirectToAction("Index");
             }

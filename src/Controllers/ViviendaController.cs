@@ -173,20 +173,20 @@ namespace IntercambiaCasa.Controllers
                             MailMessage mail = new MailMessage();
                             
                             SmtpClient smtp = new SmtpClient();
-                            smtp.Port = 25;
-                            smtp.Host = "smtp.gmail.com";
+                            smtp.Port = Int32.Parse(ConfigurationManager.AppSettings["PuertoCorreo"]);
+                            smtp.Host = ConfigurationManager.AppSettings["ServidorCorreo"];
                             smtp.Timeout = 10000;
                             smtp.DeliveryMethod = SmtpDeliveryMethod.Network;
                             smtp.UseDefaultCredentials = false;
                             smtp.Credentials = new NetworkCredential(ConfigurationManager.AppSettings["CorreoIntercambiaCasa"], ConfigurationManager.AppSettings["PasswordIntercambiaCasa"]);
-                            smtp.EnableSsl = true;
+                            smtp.EnableSsl = Boolean.Parse(ConfigurationManager.AppSettings["SslCorreo"]);
 
                             mail.From = new MailAddress(ConfigurationManager.AppSettings["CorreoIntercambiaCasa"], "noContestar@correo.example");
                             mail.To.Add(new MailAddress(email));
                             mail.Subject = "Una nueva vivienda se adapta a tu alerta: " + alertasUsuario[i].Nombre;
 
                             //Cargamos platilla modelo html de mail de alerta de una nueva vivienda
-                            string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Replace(@"file:\", ""), @"Content\HtmlModels\MailAlerta.html");
+                            string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Replace(@"file:\", "").Replace("file:", ""), @"Content\HtmlModels\MailAlerta.html");
                             string html = System.IO.File.ReadAllText(path);
                             string url = "http://" + Request.Url.Authority + "/Vivienda/Details/" + vivienda.IdVivienda;
 
@@ -246,7 +246,7 @@ namespace IntercambiaCasa.Controllers
                             {
                                 string idVivienda = Session["idVivienda"] as string;
                                 
-                                string directorio = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Replace(@"file:\", "").Replace("bin", "Images"), idVivienda ?? "");
+                                string directorio = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Replace(@"file:\", "").Replace("file:", "").Replace("bin", "Images"), idVivienda ?? "");
 
                                 //Comprobamos que el directorio exista
                                 if (!Directory.Exists(directorio))
@@ -294,20 +294,20 @@ namespace IntercambiaCasa.Controllers
             MailMessage mail = new MailMessage();
 
             SmtpClient smtp = new SmtpClient();  
-            smtp.Port = 25;
-            smtp.Host = "smtp.gmail.com";
+            smtp.Port = Int32.Parse(ConfigurationManager.AppSettings["PuertoCorreo"]);
+            smtp.Host = ConfigurationManager.AppSettings["ServidorCorreo"];
             smtp.Timeout = 10000;
             smtp.DeliveryMethod = SmtpDeliveryMethod.Network;
             smtp.UseDefaultCredentials = false;
             smtp.Credentials = new NetworkCredential(ConfigurationManager.AppSettings["CorreoIntercambiaCasa"], ConfigurationManager.AppSettings["PasswordIntercambiaCasa"]);
-            smtp.EnableSsl = true;
+            smtp.EnableSsl = Boolean.Parse(ConfigurationManager.AppSettings["SslCorreo"]);
 
             mail.From = new MailAddress(userFrom, userFrom);
             mail.To.Add(new MailAddress(usuario.Email.ToString()));
             mail.Subject = "Solicitud de contacto de su vivienda del usuario: " + usuario.Email.ToString();
 
             //Cargamos platilla modelo html de mail de contacto de una vivienda
-            string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Replace(@"file:\", ""), @"Content\HtmlModels\MailContacto.html");
+            string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Replace(@"file:\", "").Replace("file:", ""), @"Content\HtmlModels\MailContacto.html");
             string html = System.IO.File.ReadAllText(path);
 
             html = html.Replace("[nombreUsuario]", usuario.Nombre).Replace("[usuarioContacto]", userFrom).Replace("[descripcionVivienda]", vivienda.DescripcionVivienda).Replace("[textoContacto]", texto);
@@ -359,7 +359,7 @@ namespace IntercambiaCasa.Controllers
                     db.SaveChanges();
                 }
 
-                string directorio = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Replace(@"file:\", "").Replace("bin", "Images"), vivienda.IdVivienda.ToString());
+                string directorio = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Replace(@"file:\", "").Replace("file:", "").Replace("bin", "Images"), vivienda.IdVivienda.ToString());
                 if (Directory.Exists(directorio))
                 {
                     Directory.Delete(directorio, true);

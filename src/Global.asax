@@ -1,0 +1,1 @@
+<%@ Application Inherits="IntercambiaCasa.MvcApplication" Language="C#" %>

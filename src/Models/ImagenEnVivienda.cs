@@ -1,0 +1,15 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace IntercambiaCasa.Models
+{
+    [Table("ImagenEnVivienda")]
+    public class ImagenEnVivienda
+    {
+        [Key, Column(Order = 0)]
+        public Int32 IdImagen { get; set; }
+        [Key, Column(Order = 1)]
+        public Int32 IdVivienda { get; set; }
+    }
+}
