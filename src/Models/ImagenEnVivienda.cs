@@ -7,8 +7,9 @@ namespace IntercambiaCasa.Models
     [Table("ImagenEnVivienda")]
     public class ImagenEnVivienda
     {
-        [Key, Column(Order = 0)]
+        [Key, Column(Order = 0), ForeignKey("Imagen")]
         public Int32 IdImagen { get; set; }
+        public virtual Imagen Imagen { get; set; }
         [Key, Column(Order = 1)]
         public Int32 IdVivienda { get; set; }
     }
