@@ -1,0 +1,58 @@
+using System.Net;
+using Xunit;
+
+public class UsuarioTests
+{
+    [Fact]
+    public async Task Registro_CreaUsuarioYEnviaBienvenida()
+    {
+        var email = Sitio.NuevoEmail();
+        var pagina = await Sitio.Cliente().Post("/Usuario/Registration", "Email=" + email, "Password=clave", "Nombre=Ana", "Apellidos=Gil").Texto();
+        Assert.Contains("recibirás un correo electrónico de bienvenida", pagina);
+        var correo = Assert.Single(Sitio.Correos(email, "Bienvenido"));
+        Assert.Contains("Ana Gil", correo);
+        Assert.Contains("clave", correo);
+
+        Assert.Contains("ya existe en el sistema", await Sitio.Cliente().Post("/Usuario/Registration", "Email=" + email, "Password=x", "Nombre=Otra").Texto());
+        var vacio = await Sitio.Cliente().Post("/Usuario/Registration", "Email=", "Password=", "Nombre=").Texto();
+        Assert.Contains("El correo electrónico es obligatorio.", vacio);
+        Assert.Contains("La contraseña es obligatoria.", vacio);
+    }
+
+    [Fact]
+    public async Task Identificacion_EntraYSale()
+    {
+        var (cliente, email) = await Sitio.NuevoUsuario();
+        Assert.Contains("Mis viviendas", await cliente.Pagina("/"));
+        Assert.Equal("/", (await cliente.GetAsync("/Usuario/LogOut")).Headers.Location?.OriginalString);
+        Assert.DoesNotContain("Mis viviendas", await cliente.Pagina("/"));
+    }
+
+    [Theory]
+    [InlineData("", "clave", "Por favor, informe el correo electrónico")]
+    [InlineData("admin@intercambiacasa.example", "", "Por favor, informe la contraseña")]
+    [InlineData("admin@intercambiacasa.example", "mala", "El password informado no es el correcto")]
+    [InlineData("nadie@prueba.example", "clave", "El correo electrónico informado no existe")]
+    public async Task Identificacion_MensajesDeError(string email, string password, string mensaje)
+    {
+        var r = Sitio.Cliente().Post("/Usuario/logIn", "Email=" + email, "Password=" + password);
+        Assert.Equal(HttpStatusCode.OK, (await r).StatusCode);
+        Assert.Contains(mensaje, await r.Texto());
+    }
+
+    [Fact]
+    public async Task Administrador_ListaEditaYBorraUsuarios()
+    {
+        var (_, email) = await Sitio.NuevoUsuario();
+        var admin = await Sitio.Administrador();
+        var lista = await admin.Pagina("/Usuario/Index");
+        Assert.Contains(email + "</td><td>Nuevo</td><td>Usuario</td><td>Usuario</td>", lista);
+        var id = System.Text.RegularExpressions.Regex.Match(lista, email + @".*?Edit/(\d+)", System.Text.RegularExpressions.RegexOptions.Singleline).Groups[1].Value;
+
+        await admin.Post("/Usuario/Edit/" + id, "IdUsuario=" + id, "Email=" + email, "Password=clave", "Nombre=Cambiado", "Apellidos=", "Rol.Nombre=Administrador");
+        Assert.Contains(email + "</td><td>Cambiado</td><td></td><td>Administrador</td>", await admin.Pagina("/Usuario/Index"));
+
+        Assert.Equal(HttpStatusCode.Found, (await admin.Post("/Usuario/Delete/" + id)).StatusCode);
+        Assert.DoesNotContain(email, await admin.Pagina("/Usuario/Index"));
+    }
+}
