@@ -19,7 +19,7 @@ if ! mariadb-admin ping >/dev/null 2>&1; then
     until mariadb-admin ping >/dev/null 2>&1; do sleep 1; done
 fi
 mariadb -e "SET GLOBAL old_mode='NO_NULL_COLLATION_IDS'"
-[ "$NUEVA_BD" = 1 ] && mariadb -e "DROP DATABASE IF EXISTS intercambiacasa"
+[ "$NUEVA_BD" = 1 ] && mariadb -e "DROP DATABASE IF EXISTS intercambiacasa" && rm -rf src/Images
 if ! mariadb -e "USE intercambiacasa" 2>/dev/null; then
     mariadb -e "CREATE DATABASE intercambiacasa CHARACTER SET utf8mb4;
         CREATE USER IF NOT EXISTS 'intercambiacasa'@'localhost' IDENTIFIED BY 'intercambiacasa';
