@@ -29,6 +29,9 @@ public static class Sitio
 
     public static Task<HttpClient> Administrador() => Entrar("admin@intercambiacasa.example", "admin");
 
+    public static async Task<string> IdUsuario(this HttpClient admin, string email) =>
+        Regex.Match(await admin.Pagina("/Usuario/Index"), email + @".*?Edit/(\d+)", RegexOptions.Singleline).Groups[1].Value;
+
     public static string NuevoEmail() => "u" + Guid.NewGuid().ToString("N")[..10] + "@prueba.example";
 
     public static async Task<(HttpClient, string)> NuevoUsuario()

@@ -45,9 +45,8 @@ public class UsuarioTests
     {
         var (_, email) = await Sitio.NuevoUsuario();
         var admin = await Sitio.Administrador();
-        var lista = await admin.Pagina("/Usuario/Index");
-        Assert.Contains(email + "</td><td>Nuevo</td><td>Usuario</td><td>Usuario</td>", lista);
-        var id = System.Text.RegularExpressions.Regex.Match(lista, email + @".*?Edit/(\d+)", System.Text.RegularExpressions.RegexOptions.Singleline).Groups[1].Value;
+        Assert.Contains(email + "</td><td>Nuevo</td><td>Usuario</td><td>Usuario</td>", await admin.Pagina("/Usuario/Index"));
+        var id = await admin.IdUsuario(email);
 
         await admin.Post("/Usuario/Edit/" + id, "IdUsuario=" + id, "Email=" + email, "Password=clave", "Nombre=Cambiado", "Apellidos=", "Rol.Nombre=Administrador");
         Assert.Contains(email + "</td><td>Cambiado</td><td></td><td>Administrador</td>", await admin.Pagina("/Usuario/Index"));

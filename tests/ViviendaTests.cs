@@ -90,7 +90,7 @@ public class ViviendaTests
         Assert.Contains("Details/" + id, await a.Pagina("/Vivienda/Index"));
 
         var admin = await Sitio.Administrador();
-        var idUsuario = System.Text.RegularExpressions.Regex.Match(await admin.Pagina("/Usuario/Index"), email + @".*?Edit/(\d+)", System.Text.RegularExpressions.RegexOptions.Singleline).Groups[1].Value;
+        var idUsuario = await admin.IdUsuario(email);
         Assert.Contains("foreign key constraint fails", await admin.Post("/Usuario/Delete/" + idUsuario).Texto());
 
         Assert.Equal(HttpStatusCode.Found, (await a.Post("/Vivienda/Delete/" + id)).StatusCode);
