@@ -14,6 +14,7 @@ trap 'kill $PIDS 2>/dev/null; wait' EXIT
 trap 'exit 0' INT TERM
 if ! mariadb-admin ping >/dev/null 2>&1; then
     mkdir -p /run/mysqld && chown mysql /run/mysqld
+    [ -d /var/lib/mysql/mysql ] || mariadb-install-db --user=mysql >/dev/null
     mariadbd --user=mysql --old-mode=NO_NULL_COLLATION_IDS >/dev/null 2>&1 &
     PIDS="$PIDS $!"
     until mariadb-admin ping >/dev/null 2>&1; do sleep 1; done
