@@ -57,26 +57,23 @@ namespace CuteWebUI
     {
         private readonly HttpContext context;
         private readonly string carpeta;
+        private readonly string ruta;
 
         internal MvcUploadFile(HttpContext context, string carpeta)
         {
             this.context = context;
             this.carpeta = carpeta;
-        }
-
-        private string Ruta
-        {
-            get { return Directory.GetFiles(carpeta).Single(); }
+            ruta = Directory.GetFiles(carpeta).Single();
         }
 
         public string FileName
         {
-            get { return Path.GetFileName(Ruta); }
+            get { return Path.GetFileName(ruta); }
         }
 
         public void CopyTo(string destino)
         {
-            File.Copy(Ruta, context.Server.MapPath(destino), true);
+            File.Copy(ruta, context.Server.MapPath(destino), true);
         }
 
         public void Delete()
@@ -96,8 +93,9 @@ namespace CuteWebUI
         {
             HttpPostedFile archivo = context.Request.Files[0];
             Guid guid = Guid.NewGuid();
-            Directory.CreateDirectory(MvcUploader.Carpeta(guid));
-            archivo.SaveAs(Path.Combine(MvcUploader.Carpeta(guid), Path.GetFileName(archivo.FileName)));
+            string carpeta = MvcUploader.Carpeta(guid);
+            Directory.CreateDirectory(carpeta);
+            archivo.SaveAs(Path.Combine(carpeta, Path.GetFileName(archivo.FileName)));
             context.Response.ContentType = "text/plain";
             context.Response.Write(guid.ToString());
         }
