@@ -71,14 +71,14 @@ public class ViviendaTests
     {
         var (a, emailA) = await Sitio.NuevoUsuario();
         var (b, emailB) = await Sitio.NuevoUsuario();
-        var id = await a.Publicar("Piso para contactar", instalaciones: 1);
+        var id = await a.Publicar("Piso para contactar");
         Assert.Contains("action=\"/Vivienda/Contactar\"", await b.Pagina("/Vivienda/Details/" + id));
 
-        var respuesta = await b.Post("/Vivienda/Contactar", "idVivienda=" + id, "texto=Me interesa el intercambio").Texto();
+        var respuesta = await b.Post("/Vivienda/Contactar", "idVivienda=" + id, "texto=Me interesa el intercambio & mucho").Texto();
         Assert.Contains("Email enviado correctamente", respuesta);
         var correo = Assert.Single(Sitio.Correos(emailA, "Solicitud de contacto"));
         Assert.Contains(emailB, correo);
-        Assert.Contains("Me interesa el intercambio", correo);
+        Assert.Contains("Me interesa el intercambio &amp; mucho", correo);
     }
 
     [Fact]
@@ -93,6 +93,9 @@ public class ViviendaTests
         var idUsuario = await admin.IdUsuario(email);
         Assert.Contains("foreign key constraint fails", await admin.Post("/Usuario/Delete/" + idUsuario).Texto());
 
+        var (b, _) = await Sitio.NuevoUsuario();
+        Assert.Equal(HttpStatusCode.NotFound, (await b.Post("/Vivienda/Delete/" + id)).StatusCode);
+        Assert.Contains("Details/" + id, await a.Pagina("/Vivienda/Index"));
         Assert.Equal(HttpStatusCode.Found, (await a.Post("/Vivienda/Delete/" + id)).StatusCode);
         Assert.DoesNotContain("Details/" + id, await a.Pagina("/Vivienda/Index"));
         Assert.Equal(HttpStatusCode.NotFound, (await a.GetAsync("/Images/" + id + "/foto.png")).StatusCode);

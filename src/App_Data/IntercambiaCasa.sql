@@ -30,7 +30,7 @@ CREATE TABLE Alerta (IdAlerta INT AUTO_INCREMENT PRIMARY KEY, IdUsuario INT NOT 
   FOREIGN KEY (IdCiudad) REFERENCES Ciudad (IdCiudad));
 
 INSERT INTO Rol (IdRol, Nombre) VALUES (1, 'Administrador'), (2, 'Usuario');
-INSERT INTO Usuario (Email, Password, Nombre, Apellidos, IdRol) VALUES ('admin@intercambiacasa.example', 'admin', 'Administrador', '', 1);
+INSERT INTO Usuario (Email, Password, Nombre, Apellidos, IdRol) VALUES ('admin@intercambiacasa.example', 'AEGryZbo24DPhIsoOKYrpzPMnh1CDcKeK655MLCHl2SKnLBTbbXO3ItY0IquG34j/Q==', 'Administrador', '', 1);
 INSERT INTO Continente (IdContinente, Nombre) VALUES (1, 'Europa'), (2, 'América');
 INSERT INTO Pais (IdPais, Nombre, IdContinente) VALUES (1, 'España', 1), (2, 'Francia', 1), (3, 'México', 2), (4, 'Argentina', 2);
 INSERT INTO Ciudad (Nombre, IdPais) VALUES ('Madrid', 1), ('Barcelona', 1), ('París', 2), ('Lyon', 2),

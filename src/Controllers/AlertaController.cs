@@ -190,7 +190,7 @@ namespace IntercambiaCasa.Controllers
             }
             catch(DbUpdateException e)
             {
-                ModelState.AddModelError("", e.InnerException.InnerException.Message.ToString());
+                ModelState.AddModelError("", e.GetBaseException().Message.ToString());
                 return View(alerta);
             }
             return RedirectToAction("Index");

@@ -21,6 +21,10 @@ namespace IntercambiaCasa.Controllers
         // GET: /Usuario/
         public ActionResult Index()
         {
+            if (!EsAdministrador())
+            {
+                return new HttpUnauthorizedResult();
+            }
 
             var usuario = db.Usuario.Join(db.Rol, u => u.IdRol, r => r.IdRol, (u, r) => u);
 
@@ -106,7 +110,8 @@ namespace IntercambiaCasa.Controllers
                         Usuario.Rol = db.Rol.FirstOrDefault(r=>r.Nombre == "Usuario");
                     }
 
-                    // guardamos en la BBDD
+                    // guardamos en la BBDD con el hash de la contraseña
+                    Usuario.Password = System.Web.Helpers.Crypto.HashPassword(Usuario.Password);
                     db.Usuario.Add(Usuario);
                     try
                     {
@@ -134,7 +139,7 @@ namespace IntercambiaCasa.Controllers
                         string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Replace(@"file:\", "").Replace("file:", ""), @"Content\HtmlModels\MailBienvenido.html");
 
                         string html = System.IO.File.ReadAllText(path);
-                        html = html.Replace("[nombreUsuario]", Usuario.Nombre + " " + Usuario.Apellidos).Replace("[mailUsuario]", Usuario.Email).Replace("[passwordUsuario]", Usuario.Password);
+                        html = html.Replace("[nombreUsuario]", HttpUtility.HtmlEncode(Usuario.Nombre + " " + Usuario.Apellidos)).Replace("[mailUsuario]", HttpUtility.HtmlEncode(Usuario.Email));
 
                         mail.IsBodyHtml = true;
 
@@ -179,7 +184,7 @@ namespace IntercambiaCasa.Controllers
                 Usuario = db.Usuario.FirstOrDefault(u => u.Email == mail);
                 if (Usuario != null)
                 {
-                    if (Usuario.Password == password)
+                    if (System.Web.Helpers.Crypto.VerifyHashedPassword(Usuario.Password, password))
                     {
                         isvalid = true;
                     }
@@ -196,10 +201,19 @@ namespace IntercambiaCasa.Controllers
             return isvalid;
         } 
 
+        private bool EsAdministrador()
+        {
+            return Session["Rol"] as String == "Administrador";
+        }
+
         // GET: /Usuario/Delete/5
 
         public ActionResult Delete(int id = 0)
         {
+            if (!EsAdministrador())
+            {
+                return new HttpUnauthorizedResult();
+            }
             Usuario usuario = db.Usuario.Find(id);
             if (usuario == null)
             {
@@ -213,7 +227,15 @@ namespace IntercambiaCasa.Controllers
         [HttpPost, ActionName("Delete")]
         public ActionResult DeleteConfirmed(int id)
         {
+            if (!EsAdministrador())
+            {
+                return new HttpUnauthorizedResult();
+            }
             Usuario usuario = db.Usuario.Find(id);
+            if (usuario == null)
+            {
+                return HttpNotFound();
+            }
             db.Usuario.Remove(usuario);
             try
             {
@@ -221,7 +243,7 @@ namespace IntercambiaCasa.Controllers
             }
             catch (System.Data.Entity.Infrastructure.DbUpdateException ex)
             {
-                ModelState.AddModelError("", ex.InnerException.InnerException.Message.ToString());
+                ModelState.AddModelError("", ex.GetBaseException().Message.ToString());
                 return View(usuario);
             }
             return RedirectToAction("Index");
@@ -231,6 +253,10 @@ namespace IntercambiaCasa.Controllers
 
         public ActionResult Edit(int id = 0)
         {
+            if (!EsAdministrador())
+            {
+                return new HttpUnauthorizedResult();
+            }
             Usuario usuario = db.Usuario.Find(id);
             if (usuario == null)
             {
@@ -244,6 +270,10 @@ namespace IntercambiaCasa.Controllers
         [HttpPost]
         public ActionResult Edit(Usuario u)
         {
+            if (!EsAdministrador())
+            {
+                return new HttpUnauthorizedResult();
+            }
             if (ModelState.IsValid)
             {
                 Rol rol = db.Rol.FirstOrDefault(r => r.Nombre == u.Rol.Nombre);

@@ -134,7 +134,7 @@ namespace IntercambiaCasa.Controllers
             db.Vivienda.Add(vivienda);
             db.SaveChanges();
 
-            for (int i = 0; i < instalaciones.Count(); i++)
+            for (int i = 0; instalaciones != null && i < instalaciones.Count(); i++)
             {
                 InstalacionEnVivienda instalacionVivienda = new InstalacionEnVivienda();
                 instalacionVivienda.IdVivienda = vivienda.IdVivienda;
@@ -190,7 +190,7 @@ namespace IntercambiaCasa.Controllers
                             string html = System.IO.File.ReadAllText(path);
                             string url = "http://" + Request.Url.Authority + "/Vivienda/Details/" + vivienda.IdVivienda;
 
-                            html = html.Replace("[nombreUsuario]", usuarios[j].Email).Replace("[descripcionVivienda]", vivienda.DescripcionVivienda).Replace("[linkDetalleVivienda]", url);
+                            html = html.Replace("[nombreUsuario]", HttpUtility.HtmlEncode(usuarios[j].Email)).Replace("[descripcionVivienda]", HttpUtility.HtmlEncode(vivienda.DescripcionVivienda)).Replace("[linkDetalleVivienda]", url);
 
 
                             mail.IsBodyHtml = true;
@@ -216,6 +216,11 @@ namespace IntercambiaCasa.Controllers
 
                 if (!string.IsNullOrEmpty(myuploader))
                 {
+                    // Sin vivienda en la sesión no hay dónde guardar las fotos
+                    if (Session["idVivienda"] == null)
+                    {
+                        return RedirectToAction("Index");
+                    }
                     List<string> uploadedFileName = new List<string>();
                     string[] fileGUIDs = myuploader.Split('/');
                     foreach (string fileGuid in fileGUIDs)
@@ -288,6 +293,10 @@ namespace IntercambiaCasa.Controllers
         public ActionResult Contactar(int idVivienda, string texto)
         {
             Vivienda vivienda = db.Vivienda.Find(idVivienda);
+            if (vivienda == null)
+            {
+                return HttpNotFound();
+            }
             Usuario usuario = db.Usuario.Find(vivienda.IdUsuario);
 
             string userFrom = HttpContext.User.Identity.Name.ToString();
@@ -310,7 +319,7 @@ namespace IntercambiaCasa.Controllers
             string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Replace(@"file:\", "").Replace("file:", ""), @"Content\HtmlModels\MailContacto.html");
             string html = System.IO.File.ReadAllText(path);
 
-            html = html.Replace("[nombreUsuario]", usuario.Nombre).Replace("[usuarioContacto]", userFrom).Replace("[descripcionVivienda]", vivienda.DescripcionVivienda).Replace("[textoContacto]", texto);
+            html = html.Replace("[nombreUsuario]", HttpUtility.HtmlEncode(usuario.Nombre)).Replace("[usuarioContacto]", HttpUtility.HtmlEncode(userFrom)).Replace("[descripcionVivienda]", HttpUtility.HtmlEncode(vivienda.DescripcionVivienda)).Replace("[textoContacto]", HttpUtility.HtmlEncode(texto));
 
             mail.IsBodyHtml = true;
             mail.Body = html;
@@ -327,7 +336,7 @@ namespace IntercambiaCasa.Controllers
         public ActionResult Delete(int id = 0)
         {
             Vivienda vivienda = db.Vivienda.Find(id);
-            if (vivienda == null)
+            if (vivienda == null || !PerteneceAlUsuario(vivienda))
             {
                 return HttpNotFound();
             }
@@ -341,6 +350,10 @@ namespace IntercambiaCasa.Controllers
         public ActionResult DeleteConfirmed(int id)
         {
             Vivienda vivienda = db.Vivienda.Find(id);
+            if (vivienda == null || !PerteneceAlUsuario(vivienda))
+            {
+                return HttpNotFound();
+            }
             try
             {
                 List<InstalacionEnVivienda> instalacionesVivienda = db.InstalacionEnVivienda.Where(i => i.IdVivienda == vivienda.IdVivienda).ToList();
@@ -370,10 +383,16 @@ namespace IntercambiaCasa.Controllers
             }
             catch (DbUpdateException ex)
             {
-                ModelState.AddModelError("", ex.InnerException.InnerException.Message.ToString());
+                ModelState.AddModelError("", ex.GetBaseException().Message.ToString());
                 return View(vivienda);
             }
             return RedirectToAction("Index");
+        }
+
+        private bool PerteneceAlUsuario(Vivienda vivienda)
+        {
+            Usuario usuarioTemp = db.Usuario.FirstOrDefault(u => u.Email == HttpContext.User.Identity.Name);
+            return usuarioTemp != null && vivienda.IdUsuario == usuarioTemp.IdUsuario;
         }
 
         protected override void Dispose(bool disposing)
