@@ -43,8 +43,8 @@ namespace IntercambiaCasa.Controllers
             ViewBag.IdTipoVivienda = new SelectList(db.TipoVivienda, "IdTipoVivienda", "Nombre");
             ViewBag.IdContinente = new SelectList(db.Continente, "IdContinente", "Nombre");
 
-            List<Ciudad> paises = db.Ciudad.Where(p => p.IdPais == idPais).ToList();
-            return Json(paises);
+            List<Ciudad> ciudades = db.Ciudad.Where(p => p.IdPais == idPais).ToList();
+            return Json(ciudades);
         }
         
         //
