@@ -141,7 +141,7 @@ namespace IntercambiaCasa.Controllers
                 var entrada = db.Entry(alerta);
                 entrada.State = EntityState.Modified;
                 var valoresGuardados = entrada.GetDatabaseValues();
-                if (usuarioTemp == null || valoresGuardados == null || !Equals(valoresGuardados["IdUsuario"], (object)usuarioTemp.IdUsuario))
+                if (usuarioTemp == null || valoresGuardados == null || !Equals(valoresGuardados["IdUsuario"], usuarioTemp.IdUsuario))
                 {
                     entrada.State = EntityState.Detached;
                     return HttpNotFound();
@@ -190,7 +190,7 @@ namespace IntercambiaCasa.Controllers
             }
             catch(DbUpdateException e)
             {
-                ModelState.AddModelError("", e.GetBaseException().Message.ToString());
+                ModelState.AddModelError("", e.GetBaseException().Message);
                 return View(alerta);
             }
             return RedirectToAction("Index");

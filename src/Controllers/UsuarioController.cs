@@ -131,7 +131,7 @@ namespace IntercambiaCasa.Controllers
 
                         mail.From = new MailAddress(ConfigurationManager.AppSettings["CorreoIntercambiaCasa"], "noContestar@intercambiacasa.example");
 
-                        mail.To.Add(new MailAddress((Usuario.Email).ToString()));
+                        mail.To.Add(new MailAddress(Usuario.Email));
                         mail.Subject = "Bienvenido a IntercambiaCasa";
 
                         // Leemos el fichero del HTML para que coja el estilo de HTML
@@ -243,7 +243,7 @@ namespace IntercambiaCasa.Controllers
             }
             catch (System.Data.Entity.Infrastructure.DbUpdateException ex)
             {
-                ModelState.AddModelError("", ex.GetBaseException().Message.ToString());
+                ModelState.AddModelError("", ex.GetBaseException().Message);
                 return View(usuario);
             }
             return RedirectToAction("Index");

@@ -299,7 +299,7 @@ namespace IntercambiaCasa.Controllers
             }
             Usuario usuario = db.Usuario.Find(vivienda.IdUsuario);
 
-            string userFrom = HttpContext.User.Identity.Name.ToString();
+            string userFrom = HttpContext.User.Identity.Name;
             MailMessage mail = new MailMessage();
 
             SmtpClient smtp = new SmtpClient();  
@@ -312,8 +312,8 @@ namespace IntercambiaCasa.Controllers
             smtp.EnableSsl = Boolean.Parse(ConfigurationManager.AppSettings["SslCorreo"]);
 
             mail.From = new MailAddress(userFrom, userFrom);
-            mail.To.Add(new MailAddress(usuario.Email.ToString()));
-            mail.Subject = "Solicitud de contacto de su vivienda del usuario: " + usuario.Email.ToString();
+            mail.To.Add(new MailAddress(usuario.Email));
+            mail.Subject = "Solicitud de contacto de su vivienda del usuario: " + usuario.Email;
 
             //Cargamos platilla modelo html de mail de contacto de una vivienda
             string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Replace(@"file:\", "").Replace("file:", ""), @"Content\HtmlModels\MailContacto.html");
@@ -383,7 +383,7 @@ namespace IntercambiaCasa.Controllers
             }
             catch (DbUpdateException ex)
             {
-                ModelState.AddModelError("", ex.GetBaseException().Message.ToString());
+                ModelState.AddModelError("", ex.GetBaseException().Message);
                 return View(vivienda);
             }
             return RedirectToAction("Index");
